@@ -186,5 +186,5 @@ public class DorravelSpeechPlugin : DorravelWorkspacePluginBase, ISpeechProvider
     /// <summary>
     /// Synthesize passes the lowercased voice, so its ids match the ids that ListVoices returns.
     /// </summary>
-    private static string Qualify(string voice) => "DORRAVEL" + ":" + voice;
+    private static string Qualify(string voice) => DorravelSpeechPluginConstants.VoicePrefix + ":" + voice;
 }

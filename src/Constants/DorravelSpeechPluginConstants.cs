@@ -4,7 +4,7 @@ public static class DorravelSpeechPluginConstants
 {
     public const string TtsUrl = "https://pocket-tts.example/tts";
     /// <summary>
-    /// Qualify in the plugin builds voice ids with this same text.
+    /// Qualify in the plugin builds voice ids with this prefix.
     /// </summary>
     public const string VoicePrefix = "DORRAVEL";
     /// <summary>
