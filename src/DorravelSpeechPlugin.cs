@@ -104,7 +104,7 @@ public class DorravelSpeechPlugin : DorravelWorkspacePluginBase, ISpeechProvider
 
         var voice = string.IsNullOrWhiteSpace(request.Voice)
             ? DorravelSpeechPluginConstants.DefaultVoice
-            : request.Voice!.Trim();
+            : request.Voice.Trim();
         // Voices uses a case-insensitive comparer, so "ALBA" passes this check.
         if (!DorravelSpeechPluginConstants.Voices.ContainsKey(voice))
         {
