@@ -179,8 +179,7 @@ public class DorravelSpeechPlugin : DorravelWorkspacePluginBase, ISpeechProvider
                 Language = v.Value,
             })
             .ToList();
-        var result = SuccessCodes.Get().Speech().VOICES_LOADED.GetAPIResult(voices);
-        return Task.FromResult(result);
+        return Task.FromResult(SuccessCodes.Get().Speech().VOICES_LOADED.GetAPIResult(voices));
     }
 
     /// <summary>
